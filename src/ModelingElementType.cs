@@ -1,0 +1,10 @@
+namespace Syrofen.Domain
+{
+   /// <summary>
+   /// The kinds of modeling element that engine input lists.
+   /// </summary>
+   public enum ModelingElementType
+   {
+      DemandDefinition = 1
+   }
+}
