@@ -17,6 +17,7 @@ namespace Syrofen.Support.Library
       public HmIDCollection(Int32 capacity)
       {
         IDs = new List<Int32>(capacity);
+        Members = new HashSet<Int32>();
       }
 
       #endregion
@@ -47,6 +48,7 @@ namespace Syrofen.Support.Library
       public void Add(Int32 id)
       {
         IDs.Add(id);
+        Members.Add(id);
       }
 
       /// <summary>
@@ -56,7 +58,7 @@ namespace Syrofen.Support.Library
       /// <returns>True if the ID is in the collection, and false otherwise.</returns>
       public bool Contains(Int32 id)
       {
-        return IDs.Contains(id);
+        return Members.Contains(id);
       }
 
       #endregion
@@ -67,6 +69,12 @@ namespace Syrofen.Support.Library
       /// Gets the IDs in the order they were added.
       /// </summary>
       private List<Int32> IDs { get; set; }
+
+      /// <summary>
+      /// Gets the same IDs as a set, so that Contains, called for every customer on a pipe at
+      /// every time step, does not search the list.
+      /// </summary>
+      private HashSet<Int32> Members { get; set; }
 
       #endregion
    }
