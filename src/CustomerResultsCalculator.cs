@@ -193,8 +193,8 @@ namespace Syrofen.Calculations.Pressure.CustomerResultsCalculation
           if (null != iter.Value)
           {
             // MinValue and MaxValue seed the running max and min, so the first real value always
-            // replaces them. A customer with a link that never gets a non-NaN result writes these
-            // seeds out as its statistic.
+            // replaces them. A customer that never gets a non-NaN result has its seeds written out
+            // as NaN.
             newDictionary.Add(customerID, Double.MinValue);
           }
           else
@@ -446,8 +446,9 @@ namespace Syrofen.Calculations.Pressure.CustomerResultsCalculation
 
         for (Int32 i = 0; i < CustomerIds.Count; i++)
         {
-          // Write result to file
-          Writer.Write(dict[CustomerIds[i]]);
+          // Write result to file. A seed that no value replaced is written as NaN.
+          double value = dict[CustomerIds[i]];
+          Writer.Write((Double.MinValue == value || Double.MaxValue == value) ? Double.NaN : value);
         }
       }
 
@@ -477,8 +478,9 @@ namespace Syrofen.Calculations.Pressure.CustomerResultsCalculation
 
         for (Int32 i = 0; i < CustomerIds.Count; i++)
         {
-          // Write result to file
-          Writer.Write(dict[CustomerIds[i]]);
+          // Write result to file. A seed that no value replaced is written as NaN.
+          double value = dict[CustomerIds[i]];
+          Writer.Write((Double.MinValue == value || Double.MaxValue == value) ? Double.NaN : value);
         }
       }
 
@@ -531,9 +533,7 @@ namespace Syrofen.Calculations.Pressure.CustomerResultsCalculation
             if (ClosedPipes.Contains(associatedElementID))
             {
                // On a closed pipe the customer takes its value from one end only. A factor below
-               // 0.5 snaps to the stop node and 0.5 or more snaps to the start node. The hydraulic
-               // grade version sends exactly 0.5 to the stop node, so the two results can come
-               // from different ends at that value.
+               // 0.5 snaps to the stop node and 0.5 or more snaps to the start node.
                if (distrFactor < 0.5)
                  distrFactor = 0;
                else
@@ -630,9 +630,9 @@ namespace Syrofen.Calculations.Pressure.CustomerResultsCalculation
             double distrFactor = StartDistributionsDict[customerID];
             if (ClosedPipes.Contains(associatedElementID))
             {
-               // Here exactly 0.5 snaps to the stop node, while the pressure version sends 0.5 to
-               // the start node.
-               if (distrFactor <= 0.5)
+               // As in the pressure version, below 0.5 snaps to the stop node and 0.5 or more
+               // snaps to the start node.
+               if (distrFactor < 0.5)
                  distrFactor = 0;
                else
                  distrFactor = 1;
@@ -883,16 +883,21 @@ namespace Syrofen.Calculations.Pressure.CustomerResultsCalculation
         IAlternativeRecordDataReader customerAssociatedElemDomainDataReader =
                 NumericalEngineInput.GetDomainElementDataReader("Demand", "CustomerNode", customerAssociatedElemFields);
 
-        AssociatedElementDict = (IHmIDToObjectDictionary)customerAssociatedElemDomainDataReader.GetValues("Demand_AssociatedElement");
+        try
+        {
+          AssociatedElementDict = (IHmIDToObjectDictionary)customerAssociatedElemDomainDataReader.GetValues("Demand_AssociatedElement");
 
-        // Step 2: Get the distribution starts for each element
-        loadingMessageString = TextManager.Current["ReadingCustomerStartDistribution"];
-        UpdateEngineLoadFeedback(loadingMessageString, false);
+          // Step 2: Get the distribution starts for each element
+          loadingMessageString = TextManager.Current["ReadingCustomerStartDistribution"];
+          UpdateEngineLoadFeedback(loadingMessageString, false);
 
-        StartDistributionsDict = (IHmIDToDoubleDictionary)customerAssociatedElemDomainDataReader.GetValues("Demand_DistributionStart");
-
-        customerAssociatedElemDomainDataReader.Close();
-        customerAssociatedElemDomainDataReader.Dispose();
+          StartDistributionsDict = (IHmIDToDoubleDictionary)customerAssociatedElemDomainDataReader.GetValues("Demand_DistributionStart");
+        }
+        finally
+        {
+          customerAssociatedElemDomainDataReader.Close();
+          customerAssociatedElemDomainDataReader.Dispose();
+        }
 
         //Step 3: Get the elevation for the customer nodes
         string[] customerElevationNodeFields = new string[] { "Physical_NodeElevation" };
@@ -974,15 +979,22 @@ namespace Syrofen.Calculations.Pressure.CustomerResultsCalculation
         IAlternativeRecordDataReader lateralEndNodeReader =
                 NumericalEngineInput.GetDomainElementDataReader("HMIDataSetTopology", "LateralLink", lateralEndNodeFields);
 
-        IHmIDToObjectDictionary lateralStartNodes = (IHmIDToObjectDictionary)lateralEndNodeReader.GetValues("HMITopologyStartNodeID");
+        IHmIDToObjectDictionary lateralStartNodes;
+        IHmIDToObjectDictionary lateralStopNodes;
+        try
+        {
+          lateralStartNodes = (IHmIDToObjectDictionary)lateralEndNodeReader.GetValues("HMITopologyStartNodeID");
 
-        loadingMessageString = TextManager.Current["ReadingLateralStopNodeIds"];
-        UpdateEngineLoadFeedback(loadingMessageString, false);
+          loadingMessageString = TextManager.Current["ReadingLateralStopNodeIds"];
+          UpdateEngineLoadFeedback(loadingMessageString, false);
 
-        IHmIDToObjectDictionary lateralStopNodes = (IHmIDToObjectDictionary)lateralEndNodeReader.GetValues("HMITopologyStopNodeID");
-
-        lateralEndNodeReader.Close();
-        lateralEndNodeReader.Dispose();
+          lateralStopNodes = (IHmIDToObjectDictionary)lateralEndNodeReader.GetValues("HMITopologyStopNodeID");
+        }
+        finally
+        {
+          lateralEndNodeReader.Close();
+          lateralEndNodeReader.Dispose();
+        }
 
         // Get length of pipes connected to laterals
         loadingMessageString = TextManager.Current["ReadingPipeLengthDict"];

@@ -47,10 +47,9 @@ namespace CustomerResults.Tests
 
         // 102 takes a quarter from the start of open pipe 11.
         AssertColumn(new double[] { 65.6129, 62.5945, 66.5640 }, results.Pressures, 1);
-        // 103 is on pipe 13, closed from 1:00: 0.5 takes the start node for pressure, the stop
-        // node for grade.
+        // 103 is on pipe 13, closed from 1:00: 0.5 takes the start node for pressure and grade.
         AssertColumn(new double[] { 68.0191, 67.5376, 69.0959 }, results.Pressures, 2);
-        AssertColumn(new double[] { 246.9779, 234.2371, 247.9393 }, results.Grades, 2);
+        AssertColumn(new double[] { 246.9779, 245.8628, 249.4592 }, results.Grades, 2);
       }
 
       [Fact]
