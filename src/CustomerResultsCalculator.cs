@@ -1030,26 +1030,26 @@ namespace Syrofen.Calculations.Pressure.CustomerResultsCalculation
         loadingMessageString = TextManager.Current["UpdatingCustomerDistributionFactor"];
         UpdateEngineLoadFeedback(loadingMessageString, false);
 
-        IHmIDToObjectDictionaryEnumerator customerIter1 = lateralStartNodes.GetEnumerator();
-        while (customerIter1.MoveNext())
+        IHmIDToObjectDictionaryEnumerator lateralIter = lateralStartNodes.GetEnumerator();
+        while (lateralIter.MoveNext())
         {
-          if (null != customerIter1.Value)
+          if (null != lateralIter.Value)
           {
-            Int32 customerNodeId = customerIter1.Int32Key;
-            Int32 associatedElementID = (Int32)customerIter1.Value;
-            int typeID = DomainDataSet.DomainElementTypeID(associatedElementID);
+            Int32 lateralID = lateralIter.Int32Key;
+            Int32 customerNodeID = (Int32)lateralIter.Value;
+            int typeID = DomainDataSet.DomainElementTypeID(customerNodeID);
 
             int pipeId;
             bool isPipe;
             // Only lateral start nodes that are customer nodes tied to a pipe, and that also have
             // a stop node entry, update a distribution factor.
             if ((Int32)DomainElementTypes.CustomerNode == typeID &&
-                GetAssociatedElementID(associatedElementID, out pipeId, out isPipe) && isPipe &&
-                lateralStopNodes.Contains(customerNodeId))
+                GetAssociatedElementID(customerNodeID, out pipeId, out isPipe) && isPipe &&
+                lateralStopNodes.Contains(lateralID))
             {
               // Get corresponding stop node of the lateral
               Int32 lateralStopNodeId = 0;
-              object val = lateralStopNodes[customerNodeId];
+              object val = lateralStopNodes[lateralID];
               if (null != val)
               {
                 lateralStopNodeId = (int)val;
@@ -1067,7 +1067,7 @@ namespace Syrofen.Calculations.Pressure.CustomerResultsCalculation
                                                1 - (scaleFactor / pipeLength) : 0;
 
                 if (newDistributionFactor > 0)
-                  StartDistributionsDict[associatedElementID] = newDistributionFactor;
+                  StartDistributionsDict[customerNodeID] = newDistributionFactor;
               }
             }
           }
