@@ -1000,26 +1000,26 @@ namespace Syrofen.Calculations.Pressure.CustomerResultsCalculation
         loadingMessageString = TextManager.Current["ReadingPipeLengthDict"];
         UpdateEngineLoadFeedback(loadingMessageString, false);
 
-        string[] pipeScaleFactorFields = new string[] { "HMIGeometryScaledLength" };
+        string[] pipeLengthFields = new string[] { "HMIGeometryScaledLength" };
 
         lateralEndNodeReader =
-                NumericalEngineInput.GetDomainElementDataReader("HmiDataSetGeometry", "IdahoPipe", pipeScaleFactorFields);
+                NumericalEngineInput.GetDomainElementDataReader("HmiDataSetGeometry", "IdahoPipe", pipeLengthFields);
 
         IHmIDToDoubleDictionary pipeLengths = (IHmIDToDoubleDictionary)lateralEndNodeReader.GetValues("HMIGeometryScaledLength");
 
         lateralEndNodeReader.Close();
         lateralEndNodeReader.Dispose();
 
-        // Get scale factor for taps
+        // Get the distance of each tap from the end point
         loadingMessageString = TextManager.Current["ReadingTapDistanceFromEndPoint"];
         UpdateEngineLoadFeedback(loadingMessageString, false);
 
-        string[] tapFractionFields = new string[] { "HMIGeometryReferenceNodeDistanceFromEndPoint" };
+        string[] tapDistanceFields = new string[] { "HMIGeometryReferenceNodeDistanceFromEndPoint" };
 
         lateralEndNodeReader =
-                NumericalEngineInput.GetDomainElementDataReader("HmiDataSetGeometry", "TapNode", tapFractionFields);
+                NumericalEngineInput.GetDomainElementDataReader("HmiDataSetGeometry", "TapNode", tapDistanceFields);
 
-        IHmIDToDoubleDictionary scaleFactors = (IHmIDToDoubleDictionary)lateralEndNodeReader.GetValues("HMIGeometryReferenceNodeDistanceFromEndPoint");
+        IHmIDToDoubleDictionary tapDistances = (IHmIDToDoubleDictionary)lateralEndNodeReader.GetValues("HMIGeometryReferenceNodeDistanceFromEndPoint");
 
         lateralEndNodeReader.Close();
         lateralEndNodeReader.Dispose();
@@ -1057,14 +1057,14 @@ namespace Syrofen.Calculations.Pressure.CustomerResultsCalculation
                 // The pipe ID and the lateral stop node are used as indexers without a presence
                 // check. A pipe or tap missing from these dictionaries is not guarded here.
                 double pipeLength = pipeLengths[pipeId];
-                double scaleFactor = scaleFactors[lateralStopNodeId];
+                double tapDistance = tapDistances[lateralStopNodeId];
 
                 // Computes the share of the demand taken from the pipe start, linear in the tap's
                 // distance from the end point. A 200 ft pipe with a tap 50 ft from the end gives 1
                 // - 50/200 = 0.75. A distance at or beyond the pipe length gives 0, and a 0 result
                 // leaves the existing factor unchanged.
-                double newDistributionFactor = (scaleFactor < pipeLength) ?
-                                               1 - (scaleFactor / pipeLength) : 0;
+                double newDistributionFactor = (tapDistance < pipeLength) ?
+                                               1 - (tapDistance / pipeLength) : 0;
 
                 if (newDistributionFactor > 0)
                   StartDistributionsDict[customerNodeID] = newDistributionFactor;
