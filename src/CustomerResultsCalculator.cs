@@ -976,24 +976,24 @@ namespace Syrofen.Calculations.Pressure.CustomerResultsCalculation
         string loadingMessageString = TextManager.Current["ReadingLateralStartNodeIds"];
         UpdateEngineLoadFeedback(loadingMessageString, false);
 
-        IAlternativeRecordDataReader lateralEndNodeReader =
+        IAlternativeRecordDataReader domainDataReader =
                 NumericalEngineInput.GetDomainElementDataReader("HMIDataSetTopology", "LateralLink", lateralEndNodeFields);
 
         IHmIDToObjectDictionary lateralStartNodes;
         IHmIDToObjectDictionary lateralStopNodes;
         try
         {
-          lateralStartNodes = (IHmIDToObjectDictionary)lateralEndNodeReader.GetValues("HMITopologyStartNodeID");
+          lateralStartNodes = (IHmIDToObjectDictionary)domainDataReader.GetValues("HMITopologyStartNodeID");
 
           loadingMessageString = TextManager.Current["ReadingLateralStopNodeIds"];
           UpdateEngineLoadFeedback(loadingMessageString, false);
 
-          lateralStopNodes = (IHmIDToObjectDictionary)lateralEndNodeReader.GetValues("HMITopologyStopNodeID");
+          lateralStopNodes = (IHmIDToObjectDictionary)domainDataReader.GetValues("HMITopologyStopNodeID");
         }
         finally
         {
-          lateralEndNodeReader.Close();
-          lateralEndNodeReader.Dispose();
+          domainDataReader.Close();
+          domainDataReader.Dispose();
         }
 
         // Get length of pipes connected to laterals
@@ -1002,13 +1002,13 @@ namespace Syrofen.Calculations.Pressure.CustomerResultsCalculation
 
         string[] pipeLengthFields = new string[] { "HMIGeometryScaledLength" };
 
-        lateralEndNodeReader =
+        domainDataReader =
                 NumericalEngineInput.GetDomainElementDataReader("HmiDataSetGeometry", "IdahoPipe", pipeLengthFields);
 
-        IHmIDToDoubleDictionary pipeLengths = (IHmIDToDoubleDictionary)lateralEndNodeReader.GetValues("HMIGeometryScaledLength");
+        IHmIDToDoubleDictionary pipeLengths = (IHmIDToDoubleDictionary)domainDataReader.GetValues("HMIGeometryScaledLength");
 
-        lateralEndNodeReader.Close();
-        lateralEndNodeReader.Dispose();
+        domainDataReader.Close();
+        domainDataReader.Dispose();
 
         // Get the distance of each tap from the end point
         loadingMessageString = TextManager.Current["ReadingTapDistanceFromEndPoint"];
@@ -1016,14 +1016,14 @@ namespace Syrofen.Calculations.Pressure.CustomerResultsCalculation
 
         string[] tapDistanceFields = new string[] { "HMIGeometryReferenceNodeDistanceFromEndPoint" };
 
-        lateralEndNodeReader =
+        domainDataReader =
                 NumericalEngineInput.GetDomainElementDataReader("HmiDataSetGeometry", "TapNode", tapDistanceFields);
 
-        IHmIDToDoubleDictionary tapDistances = (IHmIDToDoubleDictionary)lateralEndNodeReader.GetValues("HMIGeometryReferenceNodeDistanceFromEndPoint");
+        IHmIDToDoubleDictionary tapDistances = (IHmIDToDoubleDictionary)domainDataReader.GetValues("HMIGeometryReferenceNodeDistanceFromEndPoint");
 
-        lateralEndNodeReader.Close();
-        lateralEndNodeReader.Dispose();
-        lateralEndNodeReader = null;
+        domainDataReader.Close();
+        domainDataReader.Dispose();
+        domainDataReader = null;
 
         // Update the distribution factor using a simple linear approach, assuming there is no
         // elevation difference between the tap and the nodes at the end of the lateral
