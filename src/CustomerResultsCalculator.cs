@@ -851,8 +851,8 @@ namespace Syrofen.Calculations.Pressure.CustomerResultsCalculation
         if (lateralCount > 0)
           CustomerResultsFeedBackStepCount += 5;
 
-        TimeStepIncrement = 100.0 / CustomerResultsFeedBackStepCount;
-        TimeStep = 0;
+        ProgressStepIncrement = 100.0 / CustomerResultsFeedBackStepCount;
+        ProgressStep = 0;
 
         if (lateralCount == 0)
         {
@@ -1112,9 +1112,9 @@ namespace Syrofen.Calculations.Pressure.CustomerResultsCalculation
       private void IncrementLoadingProgress(bool isLastIncrement)
       {
         // Assure we do not exceed the progress bar range
-        if (TimeStep < CustomerResultsFeedBackStepCount)
+        if (ProgressStep < CustomerResultsFeedBackStepCount)
         {
-          TimeStep++;
+          ProgressStep++;
         }
         else
         {
@@ -1124,7 +1124,7 @@ namespace Syrofen.Calculations.Pressure.CustomerResultsCalculation
         // Fail if we did not call this method enough times
         if (isLastIncrement)
         {
-          if (TimeStep < CustomerResultsFeedBackStepCount)
+          if (ProgressStep < CustomerResultsFeedBackStepCount)
           {
             throw new Exception("IncrementLoadingProgress not called enough times. " +
                                 "Check numbers in CustomerResultsFeedBackStepCount().");
@@ -1149,7 +1149,7 @@ namespace Syrofen.Calculations.Pressure.CustomerResultsCalculation
       {
         // Progress is the percent of steps done, rounded. For example, 7 of 30 steps at 3.33 each
         // gives 23.
-        get { return Convert.ToInt32(Math.Round(TimeStep * TimeStepIncrement, 0)); }
+        get { return Convert.ToInt32(Math.Round(ProgressStep * ProgressStepIncrement, 0)); }
       }     
 
       /// <summary>
@@ -1159,14 +1159,14 @@ namespace Syrofen.Calculations.Pressure.CustomerResultsCalculation
       private int CustomerResultsFeedBackStepCount { get; set; }
 
       /// <summary>
-      /// Gets the time step.
+      /// Gets the number of feedback steps done.
       /// </summary>
-      private int TimeStep {get; set;}
+      private int ProgressStep {get; set;}
 
       /// <summary>
-      /// Gets the time step increment.
+      /// Gets the progress in percent that each feedback step adds.
       /// </summary>
-      private double TimeStepIncrement { get; set; }
+      private double ProgressStepIncrement { get; set; }
 
       #endregion
 
