@@ -113,10 +113,10 @@ namespace Syrofen.Calculations.Pressure.CustomerResultsCalculation
             UpdateEngineTimeStepFeedback("CalculatingCustomerMeterPressureResults", timeStepInSeconds,
                                               simulationStartTimeInSeconds);
 
-            double[] links = reader.GetStatusesForAllLinks(timeStepInSeconds);
+            double[] linkStatuses = reader.GetStatusesForAllLinks(timeStepInSeconds);
             // The closed pipe set is rebuilt each time step because pipe statuses change over
             // time. The pressure and grade calls below both depend on it.
-            CreateClosedPipesCollection(scenarioID, links);
+            CreateClosedPipesCollection(scenarioID, linkStatuses);
 
             // Calculate pressure results for this time step, write to file, update statistics
             CalculateCustomerPressureResults(scenarioID, timeStepInSeconds, reader);
@@ -223,7 +223,7 @@ namespace Syrofen.Calculations.Pressure.CustomerResultsCalculation
 
           if (null != iter.Value)
           {
-            newDictionary.Add(iter.Int32Key, Double.MaxValue);
+            newDictionary.Add(customerID, Double.MaxValue);
           }
           else
           {
@@ -308,8 +308,7 @@ namespace Syrofen.Calculations.Pressure.CustomerResultsCalculation
           {
             // The cache index is the position of this node in the engine's result arrays.
             Int32 cacheIndex = (Int32)iter.Value;
-            double result = resultValues[cacheIndex];
-            NodeResultDict.Add(iter.Int32Key, result);
+            NodeResultDict.Add(iter.Int32Key, resultValues[cacheIndex]);
           }
         }
       }
